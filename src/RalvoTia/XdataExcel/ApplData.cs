@@ -206,7 +206,7 @@ namespace TorviRo.XDATAo1
                         else if (tv.TypeCode.Equals(1010))
                         {
                             prop.ApplicationName = applicationname;
-                            prop._Type = DataTypes.Real3;
+                            prop._Type = DataTypes.Point3d;
                             AddString(sList, obj, ref xde, ref prop);
                             GridProperties.Add(prop);
                             xde.GridProperties.Add(prop);
