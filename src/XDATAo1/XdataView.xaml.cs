@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using TorviRo.Import_2D;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

@@ -16,8 +16,9 @@ using System.Windows;
 using Dtp = Autodesk.AutoCAD.PlottingServices.PlotSettingsValidator;
 using Plt = Autodesk.AutoCAD.PlottingServices;
 using acApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+using TorviRo.XDATAo1;
 
-namespace TorviRo.XDATAo1
+namespace TorviRo
 {
     internal static class TorviRoGV 
     {
