@@ -95,6 +95,23 @@ namespace XDATAo1.Tests
             Assert.True(apps[1].ID == obj.ObjectId);
         }
 
+        // A row's point is what the MODIFY tab writes back when another row of its application is deleted.
+        [Fact]
+        public void KeepsThePointOfEachPointRow()
+        {
+            Point3d[] points = { new Point3d(1, 2, 3), new Point3d(4, 5, 6), new Point3d(7, 8, 9), new Point3d(0, 0, 1) };
+            List<UserProp> rows = new List<UserProp>();
+
+            Read(AddEntity(
+                new TypedValue(1001, "PIPING"),
+                new TypedValue(1010, points[0]),
+                new TypedValue(1011, points[1]),
+                new TypedValue(1012, points[2]),
+                new TypedValue(1013, points[3])), new HashSet<string>(), rows);
+
+            Assert.Equal(points, rows.ConvertAll(row => row.PT));
+        }
+
         [Fact]
         public void NamesTheEntityByItsClassOrByItsPnPClassName()
         {

@@ -208,6 +208,7 @@ namespace TorviRo
                         {
                             prop.ApplicationName = applicationname;
                             prop._Type = DataTypes.Point3d;
+                            prop.PT = (Point3d)tv.Value;
                             AddString(sList, obj, ref xde, ref prop);
                             GridProperties.Add(prop);
                             xde.GridProperties.Add(prop);
@@ -217,6 +218,7 @@ namespace TorviRo
                         {
                             prop.ApplicationName = applicationname;
                             prop._Type = DataTypes.Pos;
+                            prop.PT = (Point3d)tv.Value;
                             AddString(sList, obj, ref xde, ref prop);
                             GridProperties.Add(prop);
                             xde.GridProperties.Add(prop);
@@ -227,6 +229,7 @@ namespace TorviRo
                         {
                             prop.ApplicationName = applicationname;
                             prop._Type = DataTypes.DISP;
+                            prop.PT = (Point3d)tv.Value;
                             AddString(sList, obj, ref xde, ref prop);
                             GridProperties.Add(prop);
                             xde.GridProperties.Add(prop);
@@ -237,6 +240,7 @@ namespace TorviRo
                         {
                             prop.ApplicationName = applicationname;
                             prop._Type = DataTypes.DIR;
+                            prop.PT = (Point3d)tv.Value;
                             AddString(sList, obj, ref xde, ref prop);
                             GridProperties.Add(prop);
                             xde.GridProperties.Add(prop);
