@@ -535,13 +535,13 @@ namespace TorviRo.XDATAo1
                             else if (tv.TypeCode == 1070 || tv.TypeCode == 1071)
                             {
                                 int i11;
-                                if (tv.Value.Equals(_Selectedprop.Value) && int.TryParse(tv.Value.ToString(), out i11))
+                                if (tv.Value.ToString().Equals(_Selectedprop.Value) && int.TryParse(ValueBox.Text.Trim(), out i11))
                                     a[i] = new TypedValue((int)tv.TypeCode, i11);
                             }
                             else if (tv.TypeCode == 1040 || tv.TypeCode == 1041 || tv.TypeCode == 1042)
                             {
                                 double d;
-                                if (tv.Value.Equals(_Selectedprop.Value) && double.TryParse(tv.Value.ToString(), out d))
+                                if (tv.Value.ToString().Equals(_Selectedprop.Value) && double.TryParse(ValueBox.Text.Trim(), out d))
                                     a[i] = new TypedValue((int)tv.TypeCode, d);
                             }
                         }
@@ -1215,7 +1215,7 @@ namespace TorviRo.XDATAo1
             DeleteEntityXdata(ID, sapp);
             ObjectIdCollection ff = new ObjectIdCollection();
             ff.Add(ID);
-            AddXdataToSelectedObjects(GridProperties_Modify_Filtered, ff, false);
+            AddXdataToSelectedObjects(GridProperties_Modify_Filtered, ff, false, sapp);
         }
 
         private void ApplicatioComboEdit_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1575,10 +1575,10 @@ namespace TorviRo.XDATAo1
                 return;
             }
 
-            AddXdataToSelectedObjects(GridProperties_Add, col, true);
+            AddXdataToSelectedObjects(GridProperties_Add, col, true, NewAppName.Text);
         }
 
-        private void AddXdataToSelectedObjects(List<UserProp> props, ObjectIdCollection ids, bool bmessaege)
+        private void AddXdataToSelectedObjects(List<UserProp> props, ObjectIdCollection ids, bool bmessaege, string sapp)
         {
             if (props.Count == 0 || ids.Count == 0)
                 return;
@@ -1592,7 +1592,7 @@ namespace TorviRo.XDATAo1
                     Transaction tr = doc.TransactionManager.StartTransaction();
                     using (tr)
                     {
-                        AddRegAppTableRecord(NewAppName.Text, doc);
+                        AddRegAppTableRecord(sapp, doc);
 
                         foreach (ObjectId id in ids)
                         {
@@ -1600,7 +1600,7 @@ namespace TorviRo.XDATAo1
 
                             using (ResultBuffer rb = new ResultBuffer())
                             {
-                                rb.Add(new TypedValue(1001, NewAppName.Text));
+                                rb.Add(new TypedValue(1001, sapp));
 
                                 foreach (UserProp prop in props)
                                 {
@@ -1713,6 +1713,9 @@ namespace TorviRo.XDATAo1
                     prop.Key = saved.Name;
                     prop.Value = saved.Value;
                     prop._Type = (DataTypes)saved.Type;
+                    Point3d pt = Point3d.Origin;
+                    GetPointFromString(saved.Value.Trim('(', ')'), ref pt);
+                    prop.PT = pt;
                     GridProperties_Add.Add(prop);
                 }
 
