@@ -140,6 +140,7 @@ namespace TorviRo.XDATAo1
             }
 
             string sPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + TorviRoGV.PropFilePath);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(sPath));
 
             // get the properties
 
