@@ -49,6 +49,8 @@ namespace TorviRo.XDATAo1
                 RibbonServices.RibbonPaletteSetCreated += RibbonServices_RibbonPaletteSetCreated;
 
                 acDocMgr.DocumentToBeDestroyed += new DocumentCollectionEventHandler(callback_DocumentTobeDestroyed);
+                AddEvents(acDocMgr.MdiActiveDocument);
+                acDocMgr.DocumentActivated += (sender, e) => AddEvents(e.Document);
             }
             catch (System.Exception ex) { }
         }
