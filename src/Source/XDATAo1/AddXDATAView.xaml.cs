@@ -195,7 +195,16 @@ namespace TorviRo.XDATAo1
                  bool bAdd = NewAppName.Text.ToUpper().Equals(xxa.ApplicationName.ToUpper());
                 {
 
-                    TypedValue[] xDataValues = new TypedValue[sl.Count + 1];
+                    ResultBuffer rb = obj.GetXDataForApplication(NewAppName.Text);
+                    if (rb == null)
+                    {
+                        rb = new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, NewAppName.Text));
+                    }
+                    using (rb)
+                    {
+                        rb.Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, skey + "=" + sval));
+                        obj.XData = rb;
+                    }
 
                 }
 
