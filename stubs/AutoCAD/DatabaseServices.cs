@@ -25,12 +25,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly Dictionary<long, DBObject> _objects = new Dictionary<long, DBObject>();
         private long _nextHandle = 1;
-        private readonly ObjectId _layerZeroId;
 
         public Database()
         {
             RegAppTableId = Add(new RegAppTable());
-            _layerZeroId = Add(new LayerTableRecord());
+            LayerZeroId = Add(new LayerTableRecord());
             TransactionManager = new TransactionManager(this);
         }
 
@@ -38,10 +37,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public TransactionManager TransactionManager { get; }
 
-        internal ObjectId LayerZeroId
-        {
-            get { return _layerZeroId; }
-        }
+        internal ObjectId LayerZeroId { get; }
 
         internal ObjectId Add(DBObject obj)
         {
