@@ -200,6 +200,7 @@ namespace TorviRo.XDATAo1
                     {
 
                         SelectedObjectType.SelectedIndex = 0;
+                        TypesList_SelectionChanged(null, null);
                         AddXDATAButton.IsEnabled = true;
                         TypesList.Visibility = Visibility.Visible;
                     }
