@@ -536,13 +536,13 @@ namespace TorviRo.XDATAo1
                             else if (tv.TypeCode == 1070 || tv.TypeCode == 1071)
                             {
                                 int i11;
-                                if (tv.Value.ToString().Equals(_Selectedprop.Value) && int.TryParse(ValueBox.Text.Trim(), out i11))
+                                if (tv.Value.ToString().Equals(_Selectedprop.Value) && _Selectedprop._Type == (tv.TypeCode == 1070 ? DataTypes.Int : DataTypes.LOng) && int.TryParse(ValueBox.Text.Trim(), out i11))
                                     a[i] = new TypedValue((int)tv.TypeCode, i11);
                             }
                             else if (tv.TypeCode == 1040 || tv.TypeCode == 1041 || tv.TypeCode == 1042)
                             {
                                 double d;
-                                if (tv.Value.ToString().Equals(_Selectedprop.Value) && double.TryParse(ValueBox.Text.Trim(), out d))
+                                if (tv.Value.ToString().Equals(_Selectedprop.Value) && _Selectedprop._Type == (tv.TypeCode == 1040 ? DataTypes.Real : tv.TypeCode == 1041 ? DataTypes.DIST : DataTypes.SCale) && double.TryParse(ValueBox.Text.Trim(), out d))
                                     a[i] = new TypedValue((int)tv.TypeCode, d);
                             }
                         }
