@@ -1479,6 +1479,7 @@ namespace TorviRo.XDATAo1
                 return;
 
             GridProperties_Modify_Filtered.Remove(prop);
+            GridProperties_Modify.Remove(prop);
             string sapp = ApplicatioComboEdit.Items[index].ToString();
             XDATAEnity xdataApp = allXdataApps[index];
 
