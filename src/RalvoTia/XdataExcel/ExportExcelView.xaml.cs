@@ -163,6 +163,7 @@ namespace TorviRo.XDATAo1
          
             // prepare for export
 
+            _rows.Clear();
             _rows.Add(sAppName);  // first row is the app name
 
             // second row is header
@@ -188,7 +189,7 @@ namespace TorviRo.XDATAo1
                     seperater = "";
                 }
 
-                _dat = _dat + _s + seperater;
+                _dat = _dat + CsvField(_s) + seperater;
                 ++icount;
             }
             _rows.Add(_dat);
@@ -221,7 +222,7 @@ namespace TorviRo.XDATAo1
                         }
                     }
 
-                    _dat = icount1.ToString() + "," + iname;
+                    _dat = icount1.ToString() + "," + CsvField(iname);
 
                     foreach (XDATAEnity item in XDATAEnitities_Select_View)
                     {
@@ -231,11 +232,12 @@ namespace TorviRo.XDATAo1
                             {
                                 foreach (string _sprop in _sProps)
                                 {
+                                    _dat = _dat + ",";
                                     foreach (UserProp prop in item.GridProperties)
                                     {
                                         if (prop.Key.Equals(_sprop))
                                         {
-                                            _dat = _dat + "," + prop.Value;
+                                            _dat = _dat + CsvField(prop.Value);
                                             break;
                                         }
                                     }
@@ -256,15 +258,16 @@ namespace TorviRo.XDATAo1
                 {
                     if (item.ApplicationName.Equals(sAppName))
                     {
-                        _dat = "1" + "," + item.Name;
+                        _dat = "1" + "," + CsvField(item.Name);
 
                         foreach (string _sprop in _sProps)
                         {
+                            _dat = _dat + ",";
                             foreach (UserProp prop in item.GridProperties)
                             {
                                 if (prop.Key.Equals(_sprop))
                                 {
-                                    _dat = _dat + "," + prop.Value;
+                                    _dat = _dat + CsvField(prop.Value);
                                     break;
                                 }
                             }
@@ -273,8 +276,26 @@ namespace TorviRo.XDATAo1
                     }
                 }
             }
-            System.IO.File.WriteAllLines(sfile, _rows);
+            try
+            {
+                System.IO.File.WriteAllLines(sfile, _rows);
+            }
+            catch (Exception ex)
+            {
+                TorviRoGV.DisplayMessage(ex.Message);
+                return;
+            }
             this.Close();
+        }
+
+        // A CSV cell: quoted, with its quotes doubled, where it holds a comma, a quote or a line break.
+        private static string CsvField(string s)
+        {
+            if (s.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) == -1)
+            {
+                return s;
+            }
+            return "\"" + s.Replace("\"", "\"\"") + "\"";
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
@@ -346,6 +367,7 @@ namespace TorviRo.XDATAo1
 
                 // Set filter options.
                 openFileDlg.Filter = "Excel File (*.csv)|*.csv";
+                openFileDlg.CheckFileExists = false;
 
                 if (TorviRoGV.ReadFromRegistry("FilePath", "Path", ref csValue))
                 {
