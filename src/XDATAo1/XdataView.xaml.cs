@@ -137,26 +137,7 @@ namespace TorviRo.XDATAo1
         private void ListAppButton_Click(object sender, RoutedEventArgs e)
         {
             TorviRo.TorviRoGV.iCommandIssued++;
-            EntityNamesBox.ItemsSource = null;
-            XDATAEnitities_Listed.Clear();
-            XDATAEnitities_Select_View.Clear();
-            if (ApplicatioCombo.SelectedIndex == -1)
-                return;
-
-            var ss = ApplicatioCombo.SelectedItem.ToString();
-            foreach (XDATAEnity eee in XDATAEnitities)
-            {
-                if (eee.ApplicationName.ToUpper().Equals(ss.ToUpper()))
-                {
-                    XDATAEnitities_Select_View.Add(eee);
-                    XDATAEnitities_Listed.Add(eee);
-                }
-            }
-
-            XDATAEnitities_Select_View = XDATAEnitities_Select_View.OrderBy(x => x.Name).ToList();
-            EntityNamesBox.ItemsSource = XDATAEnitities_Select_View;
-            if (EntityNamesBox.Items.Count > 0)
-                EntityNamesBox.SelectedIndex = 0;
+            ApplicatioCombo_SelectionChanged(sender, null);
         }
 
         private void SelectObject_Click(object sender, RoutedEventArgs e)
