@@ -704,10 +704,6 @@ namespace TorviRo.XDATAo1
                                     Autodesk.AutoCAD.Colors.Transparency trans = new Autodesk.AutoCAD.Colors.Transparency(alpha);
                                     ent.Transparency = trans;
 
-                                    LayerTableRecord layer = tr.GetObject(ent.LayerId, OpenMode.ForWrite) as LayerTableRecord;
-                                    if (layer != null)
-                                        layer.Transparency = trans;
-
                                     ent.RecordGraphicsModified(true);
                                 }
                                 catch { }
