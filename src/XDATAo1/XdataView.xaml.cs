@@ -1193,7 +1193,7 @@ namespace TorviRo.XDATAo1
             DeleteEntityXdata(ID, sapp);
             ObjectIdCollection ff = new ObjectIdCollection();
             ff.Add(ID);
-            AddXdataToSelectedObjects(GridProperties_Modify_Filtered, ff, false, sapp);
+            AddXdataToSelectedObjects(GridProperties_Modify_Filtered, ff, false);
         }
 
         private void ApplicatioComboEdit_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1554,10 +1554,10 @@ namespace TorviRo.XDATAo1
                 return;
             }
 
-            AddXdataToSelectedObjects(GridProperties_Add, col, true, NewAppName.Text);
+            AddXdataToSelectedObjects(GridProperties_Add, col, true);
         }
 
-        private void AddXdataToSelectedObjects(List<UserProp> props, ObjectIdCollection ids, bool bmessaege, string sapp)
+        private void AddXdataToSelectedObjects(List<UserProp> props, ObjectIdCollection ids, bool bmessaege)
         {
             if (props.Count == 0 || ids.Count == 0)
                 return;
@@ -1571,7 +1571,8 @@ namespace TorviRo.XDATAo1
                     Transaction tr = doc.TransactionManager.StartTransaction();
                     using (tr)
                     {
-                        AddRegAppTableRecord(sapp, doc);
+                        foreach (string sapp in props.Select(x => x.ApplicationName).Distinct())
+                            AddRegAppTableRecord(sapp, doc);
 
                         foreach (ObjectId id in ids)
                         {
@@ -1579,10 +1580,16 @@ namespace TorviRo.XDATAo1
 
                             using (ResultBuffer rb = new ResultBuffer())
                             {
-                                rb.Add(new TypedValue(1001, sapp));
-
-                                foreach (UserProp prop in props)
+                                string sapp = null;
+                                foreach (UserProp prop in props.OrderBy(x => x.ApplicationName))
                                 {
+                                    // each row under its own application
+                                    if (prop.ApplicationName != sapp)
+                                    {
+                                        sapp = prop.ApplicationName;
+                                        rb.Add(new TypedValue(1001, sapp));
+                                    }
+
                                     if (prop._Type == DataTypes.STr)
                                     {
                                         rb.Add(new TypedValue(1000, prop.Key + "=" + prop.Value));
