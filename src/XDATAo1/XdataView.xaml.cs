@@ -1505,9 +1505,9 @@ namespace TorviRo.XDATAo1
                         allXdataApps.Clear();
                         TorviRoGV.GetAllXDATAApps(appnamesLeft, xdataApp, ref allXdataApps);
 
+                        ApplicatioComboEdit.Items.Clear();
                         if (appnamesLeft.Count > 0)
                         {
-                            ApplicatioComboEdit.Items.Clear();
                             foreach (string ss in appnamesLeft)
                                 ApplicatioComboEdit.Items.Add(ss);
 
