@@ -1538,8 +1538,9 @@ namespace TorviRo.XDATAo1
 
                         tr.Commit();
                     }
-                    catch (System.Exception)
+                    catch (System.Exception ff)
                     {
+                        TorviRoGV.DisplayMessage(ff.Message);
                     }
                 }
             }
@@ -1713,8 +1714,9 @@ namespace TorviRo.XDATAo1
                     SaveAsButton.IsEnabled = true;
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ff)
             {
+                TorviRoGV.DisplayMessage(ff.Message);
             }
         }
 
@@ -1746,8 +1748,9 @@ namespace TorviRo.XDATAo1
                     serializer.Serialize(writer, _SavedXDATAs);
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ff)
             {
+                TorviRoGV.DisplayMessage(ff.Message);
             }
         }
 

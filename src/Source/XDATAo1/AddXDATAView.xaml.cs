@@ -174,7 +174,7 @@ namespace TorviRo.XDATAo1
             }
             catch (System.Exception ex)
             {
-                ex.ToString();
+                TorviRoGV.DisplayMessage(ex.Message);
 
             }
 
