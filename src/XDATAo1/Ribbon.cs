@@ -124,7 +124,7 @@ namespace TorviRo.XDATAo1
                     }
                 }
                 var btn = parameter as RibbonButton;
-                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.SendStringToExecute(tmpCmdNames + btn.CommandParameter?.ToString(), true, false, false);
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.SendStringToExecute(tmpCmdNames + btn.CommandParameter?.ToString(), true, false, false);
             }
         }
     }
