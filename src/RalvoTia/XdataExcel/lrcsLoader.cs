@@ -75,6 +75,8 @@ namespace TorviRo.XDATAo1
         {
             try
             {
+                // a drawing opened again under this name gets its events again
+                TorviRoGV.DocumentsActivated.Remove(e.Document.Name.ToUpper());
                 if (Application.DocumentManager.Count == 1)
                 {
                     if (_psXDATAViewer != null)
