@@ -493,7 +493,7 @@ namespace TorviRo.XDATAo1
 
                             if (tv.TypeCode == 1000 && _Selectedprop._Type == DataTypes.STr)
                             {
-                                string[] arr = tv.Value.ToString().Split('=');
+                                string[] arr = tv.Value.ToString().Split(new char[] { '=' }, 2);
                                 string ss11 = "-";
                                 string cVal = "";
                                 if (arr.Length == 2)

@@ -112,6 +112,19 @@ namespace XDATAo1.Tests
             Assert.Equal(points, rows.ConvertAll(row => row.PT));
         }
 
+        // A value may hold "=" itself: the key ends at the first one, so the MODIFY tab writes the row back whole.
+        [Fact]
+        public void KeepsTheEqualsSignsOfAValue()
+        {
+            List<UserProp> rows = new List<UserProp>();
+
+            Read(AddEntity(
+                new TypedValue(1001, "PIPING"),
+                new TypedValue(1000, "Length=L=2*R")), new HashSet<string>(), rows);
+
+            Assert.Equal(new[] { "Length", "L=2*R" }, new[] { rows[0].Key, rows[0].Value });
+        }
+
         [Fact]
         public void NamesTheEntityByItsClassOrByItsPnPClassName()
         {

@@ -161,7 +161,7 @@ namespace TorviRo
                 {
                     try
                     {
-                        var sList = tv.Value.ToString().Split(new string[] { "=" }, StringSplitOptions.None);
+                        var sList = tv.Value.ToString().Split(new string[] { "=" }, 2, StringSplitOptions.None);
 
                         UserProp prop = new UserProp();
                         xde.ID = prop.ID = obj.ObjectId;
