@@ -29,15 +29,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database()
         {
             RegAppTableId = Add(new RegAppTable());
-            LayerZeroId = Add(new LayerTableRecord());
             TransactionManager = new TransactionManager(this);
         }
 
         public ObjectId RegAppTableId { get; }
 
         public TransactionManager TransactionManager { get; }
-
-        internal ObjectId LayerZeroId { get; }
 
         internal ObjectId Add(DBObject obj)
         {
@@ -243,12 +240,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public string Layer { get; set; } = "0";
 
-        // The stand-in's drawing has the one layer "0".
-        public ObjectId LayerId
-        {
-            get { return ObjectId.Database == null ? new ObjectId() : ObjectId.Database.LayerZeroId; }
-        }
-
         public bool Visible { get; set; } = true;
 
         public Transparency Transparency { get; set; }
@@ -302,11 +293,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _records.Add(record);
             return record.ObjectId;
         }
-    }
-
-    public class LayerTableRecord : DBObject
-    {
-        public Transparency Transparency { get; set; }
     }
 
     public struct Handle
