@@ -165,7 +165,7 @@ namespace TorviRo
 
                         UserProp prop = new UserProp();
                         xde.ID = prop.ID = obj.ObjectId;
-                        if (tv.TypeCode.Equals(1001))
+                        if (tv.TypeCode.Equals((short)DxfCode.ExtendedDataRegAppName))
                         {
                             applicationname = (string)(tv.Value);
 
@@ -177,7 +177,7 @@ namespace TorviRo
                         {
                         }
                         // String type (a DXF group code of 1000)
-                        else if (tv.TypeCode.Equals(1000))
+                        else if (tv.TypeCode.Equals((short)DxfCode.ExtendedDataAsciiString))
                         {
                             prop.ApplicationName = applicationname;
                             prop._Type = DataTypes.STr;

@@ -444,7 +444,7 @@ namespace TorviRo.XDATAo1
             TypesList.Items.Add("SCale");
             TypesList.Items.Add("STr");
 
-            TypesList.SelectedIndex = 11;
+            TypesList.SelectedIndex = (int)DataTypes.STr;
         }
 
         private void UpdateButton_Click(object sender, RoutedEventArgs e)
@@ -488,10 +488,10 @@ namespace TorviRo.XDATAo1
                         for (int i = 0; i < a.Length; i++)
                         {
                             TypedValue tv = a[i];
-                            if (tv.TypeCode == 1001)
+                            if (tv.TypeCode == (short)DxfCode.ExtendedDataRegAppName)
                                 continue;
 
-                            if (tv.TypeCode == 1000 && _Selectedprop._Type == DataTypes.STr)
+                            if (tv.TypeCode == (short)DxfCode.ExtendedDataAsciiString && _Selectedprop._Type == DataTypes.STr)
                             {
                                 string[] arr = tv.Value.ToString().Split(new char[] { '=' }, 2);
                                 string ss11 = "-";
@@ -511,7 +511,7 @@ namespace TorviRo.XDATAo1
                                     else
                                         ss = "-=" + ValueBox.Text.Trim();
 
-                                    a[i] = new TypedValue(1000, ss);
+                                    a[i] = new TypedValue((int)DxfCode.ExtendedDataAsciiString, ss);
                                 }
                             }
                             else if (tv.TypeCode == 1070 || tv.TypeCode == 1071)
@@ -1534,7 +1534,7 @@ namespace TorviRo.XDATAo1
                     {
                         Entity ent = tr.GetObject(ID, OpenMode.ForWrite) as Entity;
                         if (ent.XData != null)
-                            ent.XData = new ResultBuffer(new TypedValue[] { new TypedValue(1001, sapp) });
+                            ent.XData = new ResultBuffer(new TypedValue[] { new TypedValue((int)DxfCode.ExtendedDataRegAppName, sapp) });
 
                         tr.Commit();
                     }
@@ -1588,12 +1588,12 @@ namespace TorviRo.XDATAo1
                                     if (prop.ApplicationName != sapp)
                                     {
                                         sapp = prop.ApplicationName;
-                                        rb.Add(new TypedValue(1001, sapp));
+                                        rb.Add(new TypedValue((int)DxfCode.ExtendedDataRegAppName, sapp));
                                     }
 
                                     if (prop._Type == DataTypes.STr)
                                     {
-                                        rb.Add(new TypedValue(1000, prop.Key + "=" + prop.Value));
+                                        rb.Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, prop.Key + "=" + prop.Value));
                                     }
                                     else if (prop._Type == DataTypes.LAyer)
                                     {
