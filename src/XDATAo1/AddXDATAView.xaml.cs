@@ -79,7 +79,6 @@ namespace TorviRo.XDATAo1
         {
             try
             {
-                Editor ed = doc.Editor;
                 Database db = doc.Database;
 
                 {
@@ -192,7 +191,6 @@ namespace TorviRo.XDATAo1
                 TorviRoGV.GetUserXData(obj, ref xxa, ref colNames, ref sl);
                 List<XDATAEnity> xd = new List<XDATAEnity>();
                 TorviRoGV.GetAllXDATAApps(colNames, xxa, ref xd);
-                 bool bAdd = NewAppName.Text.ToUpper().Equals(xxa.ApplicationName.ToUpper());
                 {
 
                     ResultBuffer rb = obj.GetXDataForApplication(NewAppName.Text);

@@ -325,8 +325,7 @@ namespace TorviRo.XDATAo1
                 {
                     foreach (Topic pt in item.PropTopics)
                     {
-                        bool schk = ItemChecked(pt.Name);
-                        pt.IsChecked = schk;
+                        pt.IsChecked = ItemChecked(pt.Name);
                         pTopics.Add(pt);
                     }
                 }

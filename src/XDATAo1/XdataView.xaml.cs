@@ -197,7 +197,6 @@ namespace TorviRo.XDATAo1
             try
             {
 
-                Editor ed = doc.Editor;
                 Database db = doc.Database;
                 Transaction tr = doc.TransactionManager.StartTransaction();
 
@@ -291,7 +290,6 @@ namespace TorviRo.XDATAo1
                     }
                 }
                 Point3d pt = Point3d.Origin;
-                Vector3d xAxis = Vector3d.XAxis;
 
 
                 DataTypes type = (DataTypes)TypesList.SelectedIndex;
@@ -307,7 +305,6 @@ namespace TorviRo.XDATAo1
                         }
                         else
                         {
-                            string[] arr = cValue.Split(',');
                             if (!GetPointFromString(cValue, ref pt))
                             {
                                 TorviRo.TorviRoGV.DisplayMessage("3Real option requires 3 real numbers separated by commas");
@@ -345,7 +342,6 @@ namespace TorviRo.XDATAo1
                     {
                         ss = "\nSpecify 3D World space direction: ";
                         if (!GetPoint(ref pt, ss)) return;
-                        Vector3d wUCSXAxis = new Vector3d(pt.X, pt.Y, pt.Z);
                     }
                     else
                     {
@@ -387,8 +383,7 @@ namespace TorviRo.XDATAo1
                 propnew.ApplicationName = NewAppName.Text.Trim();
                 propnew.Key = cName;
                 propnew.Value = cValue;
-                int ss123 = TypesList.SelectedIndex;
-                propnew._Type = (DataTypes)ss123;
+                propnew._Type = type;
                 propnew.PT = pt;
 
                 GridProperties_Add.Add(propnew);
@@ -518,13 +513,13 @@ namespace TorviRo.XDATAo1
                             {
                                 int i11;
                                 if (tv.Value.ToString().Equals(_Selectedprop.Value) && _Selectedprop._Type == (tv.TypeCode == 1070 ? DataTypes.Int : DataTypes.LOng) && int.TryParse(ValueBox.Text.Trim(), out i11))
-                                    a[i] = new TypedValue((int)tv.TypeCode, i11);
+                                    a[i] = new TypedValue(tv.TypeCode, i11);
                             }
                             else if (tv.TypeCode == 1040 || tv.TypeCode == 1041 || tv.TypeCode == 1042)
                             {
                                 double d;
                                 if (tv.Value.ToString().Equals(_Selectedprop.Value) && _Selectedprop._Type == (tv.TypeCode == 1040 ? DataTypes.Real : tv.TypeCode == 1041 ? DataTypes.DIST : DataTypes.SCale) && double.TryParse(ValueBox.Text.Trim(), out d))
-                                    a[i] = new TypedValue((int)tv.TypeCode, d);
+                                    a[i] = new TypedValue(tv.TypeCode, d);
                             }
                         }
 

@@ -50,25 +50,6 @@ namespace Autodesk.AutoCAD.Geometry
         }
     }
 
-    public struct Vector3d
-    {
-        private readonly double _x;
-        private readonly double _y;
-        private readonly double _z;
-
-        public Vector3d(double x, double y, double z)
-        {
-            _x = x;
-            _y = y;
-            _z = z;
-        }
-
-        public static Vector3d XAxis
-        {
-            get { return new Vector3d(1, 0, 0); }
-        }
-    }
-
     // Only the identity can be had here (the stand-in's UCS is the WCS), so a matrix holds no numbers.
     public struct Matrix3d
     {
