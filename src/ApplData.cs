@@ -25,10 +25,9 @@ namespace TorviRo
         internal static List<string> DocumentsActivated = new List<string>();
         public static void WriteToRegistry(string csSection, string csKey, string csValue)
         {
-            Microsoft.Win32.RegistryKey rkHklmReg;
-            rkHklmReg = Microsoft.Win32.Registry.CurrentUser;
-            rkHklmReg.CreateSubKey("SOFTWARE\\VELRENIA Software Solutions LLC\\XDATAo1\\Settings\\" + csSection).SetValue(csKey, Microsoft.Win32.RegistryValueKind.String);
-            rkHklmReg.CreateSubKey("SOFTWARE\\VELRENIA Software Solutions LLC\\XDATAo1\\Settings\\" + csSection).SetValue(csKey, csValue, Microsoft.Win32.RegistryValueKind.String);
+            Microsoft.Win32.RegistryKey rkHkcuReg;
+            rkHkcuReg = Microsoft.Win32.Registry.CurrentUser;
+            rkHkcuReg.CreateSubKey("SOFTWARE\\VELRENIA Software Solutions LLC\\XDATAo1\\Settings\\" + csSection).SetValue(csKey, csValue, Microsoft.Win32.RegistryValueKind.String);
         }
 
         public static bool ReadFromRegistry(string csSection, string csKey, ref string csValue)
