@@ -185,12 +185,12 @@ namespace TorviRo.XDATAo1
 
             if (obj.XData != null)
             {
-                XDATAEnity xxa = new XDATAEnity();
-                List<UserProp> sl = new List<UserProp>();
+                XDATAEnity xdataEntity = new XDATAEnity();
+                List<UserProp> props = new List<UserProp>();
                 HashSet<string> colNames = new HashSet<string>();
-                TorviRoGV.GetUserXData(obj, ref xxa, ref colNames, ref sl);
-                List<XDATAEnity> xd = new List<XDATAEnity>();
-                TorviRoGV.GetAllXDATAApps(colNames, xxa, ref xd);
+                TorviRoGV.GetUserXData(obj, ref xdataEntity, ref colNames, ref props);
+                List<XDATAEnity> xdataApps = new List<XDATAEnity>();
+                TorviRoGV.GetAllXDATAApps(colNames, xdataEntity, ref xdataApps);
                 {
 
                     ResultBuffer rb = obj.GetXDataForApplication(NewAppName.Text);

@@ -196,18 +196,18 @@ namespace TorviRo.XDATAo1
 
             if (GroupRadio.IsChecked == true)
             {
-                HashSet<string> _params1 = new HashSet<string>();
+                HashSet<string> _names = new HashSet<string>();
                 TorviRoGV.WriteToRegistry("GroupRadio", "Checked", "1");
 
                 foreach (XDATAEnity item in XDATAEnitities_Select_View)
                 {
                     if (item.ApplicationName.Equals(sAppName))
                     {
-                        _params1.Add(item.Name);
+                        _names.Add(item.Name);
                     }
                 }
 
-                foreach (string iname in _params1)
+                foreach (string iname in _names)
                 {
                     int icount1 = 0;
 
@@ -313,7 +313,7 @@ namespace TorviRo.XDATAo1
                 return;
             }
 
-            string _sType = ApplicationList.Items[ApplicationList.SelectedIndex].ToString();
+            string sAppName = ApplicationList.Items[ApplicationList.SelectedIndex].ToString();
 
             AllExportedData_Selected.Clear();
             HeaderListBox.ItemsSource = null;
@@ -321,12 +321,12 @@ namespace TorviRo.XDATAo1
             List<Topic> pTopics = new List<Topic>();
             foreach (ExportedData item in AllExportedData)
             {
-                if (item.ApplicationName == _sType)
+                if (item.ApplicationName == sAppName)
                 {
-                    foreach (Topic pt in item.PropTopics)
+                    foreach (Topic topic in item.PropTopics)
                     {
-                        pt.IsChecked = ItemChecked(pt.Name);
-                        pTopics.Add(pt);
+                        topic.IsChecked = ItemChecked(topic.Name);
+                        pTopics.Add(topic);
                     }
                 }
             }

@@ -89,12 +89,12 @@ namespace TorviRo.XDATAo1
         {
             TorviRoGV.iCommandIssued++;
 
-            EditOneFieldView ff = new EditOneFieldView();
-            ff.ShowDialog();
+            EditOneFieldView dlg = new EditOneFieldView();
+            dlg.ShowDialog();
 
-            if (ff.OK)
+            if (dlg.OK)
             {
-                string ss = ff.Value;
+                string ss = dlg.Value;
                 bool b = false;
                 for (int i = 0; i < ApplicationsCombo.Items.Count; i++)
                 {
@@ -279,11 +279,11 @@ namespace TorviRo.XDATAo1
                     return;
                 }
 
-                foreach (UserProp ssss in GridProperties_Add)
+                foreach (UserProp prop in GridProperties_Add)
                 {
-                    if (ssss.ApplicationName.ToUpper().Equals(NewAppName.Text.Trim().ToUpper())
-                        && ssss.Key.ToUpper().Equals(cName.Trim().ToUpper()) &&
-                        ssss.Value.ToUpper().Equals(cValue.Trim().ToUpper()))
+                    if (prop.ApplicationName.ToUpper().Equals(NewAppName.Text.Trim().ToUpper())
+                        && prop.Key.ToUpper().Equals(cName.Trim().ToUpper()) &&
+                        prop.Value.ToUpper().Equals(cValue.Trim().ToUpper()))
                     {
                         TorviRo.TorviRoGV.DisplayMessage("XDATA values already exists");
                         return;
@@ -396,9 +396,9 @@ namespace TorviRo.XDATAo1
                 SaveAsButton.IsEnabled = true;
 
             }
-            catch (System.Exception ff)
+            catch (System.Exception ex)
             {
-                TorviRo.TorviRoGV.DisplayMessage(ff.Message);
+                TorviRo.TorviRoGV.DisplayMessage(ex.Message);
             }
         }
 
@@ -489,20 +489,20 @@ namespace TorviRo.XDATAo1
                             if (tv.TypeCode == (short)DxfCode.ExtendedDataAsciiString && _Selectedprop._Type == DataTypes.STr)
                             {
                                 string[] arr = tv.Value.ToString().Split(new char[] { '=' }, 2);
-                                string ss11 = "-";
+                                string key = "-";
                                 string cVal = "";
                                 if (arr.Length == 2)
                                 {
-                                    ss11 = arr[0];
+                                    key = arr[0];
                                     cVal = arr[1];
                                 }
                                 else
                                     cVal = arr[0];
 
-                                if (ss11.Equals(_Selectedprop.Key) && cVal.Equals(_Selectedprop.Value))
+                                if (key.Equals(_Selectedprop.Key) && cVal.Equals(_Selectedprop.Value))
                                 {
                                     if (arr.Length == 2)
-                                        ss = ss11 + "=" + ValueBox.Text.Trim();
+                                        ss = key + "=" + ValueBox.Text.Trim();
                                     else
                                         ss = "-=" + ValueBox.Text.Trim();
 
@@ -511,9 +511,9 @@ namespace TorviRo.XDATAo1
                             }
                             else if (tv.TypeCode == 1070 || tv.TypeCode == 1071)
                             {
-                                int i11;
-                                if (tv.Value.ToString().Equals(_Selectedprop.Value) && _Selectedprop._Type == (tv.TypeCode == 1070 ? DataTypes.Int : DataTypes.LOng) && int.TryParse(ValueBox.Text.Trim(), out i11))
-                                    a[i] = new TypedValue(tv.TypeCode, i11);
+                                int iValue;
+                                if (tv.Value.ToString().Equals(_Selectedprop.Value) && _Selectedprop._Type == (tv.TypeCode == 1070 ? DataTypes.Int : DataTypes.LOng) && int.TryParse(ValueBox.Text.Trim(), out iValue))
+                                    a[i] = new TypedValue(tv.TypeCode, iValue);
                             }
                             else if (tv.TypeCode == 1040 || tv.TypeCode == 1041 || tv.TypeCode == 1042)
                             {
@@ -529,9 +529,9 @@ namespace TorviRo.XDATAo1
                        
                         tr.Commit();
                     }
-                    catch (Exception ff)
+                    catch (Exception ex)
                     {
-                        TorviRo.TorviRoGV.DisplayMessage("Error 12 " + ff.Message);
+                        TorviRo.TorviRoGV.DisplayMessage("Error 12 " + ex.Message);
                         return;
                     }
                 }
@@ -546,19 +546,19 @@ namespace TorviRo.XDATAo1
 
                     DBObject oEntity = tr2.GetObject(_Selectedprop.ID, OpenMode.ForRead);
 
-                    HashSet<string> appnames24 = new HashSet<string>();
-                    XDATAEnity xdataEntity34 = new XDATAEnity();
-                    TorviRoGV.GetUserXData(oEntity, ref xdataEntity34, ref appnames24, ref GridProperties_Modify);
+                    HashSet<string> entityAppnames = new HashSet<string>();
+                    XDATAEnity xdataEntity = new XDATAEnity();
+                    TorviRoGV.GetUserXData(oEntity, ref xdataEntity, ref entityAppnames, ref GridProperties_Modify);
                     List<XDATAEnity> xdataApps = new List<XDATAEnity>();
 
-                    TorviRoGV.GetAllXDATAApps(appnames24, xdataEntity34, ref xdataApps);
+                    TorviRoGV.GetAllXDATAApps(entityAppnames, xdataEntity, ref xdataApps);
 
-                    XDATAEnitities_Select.Add(xdataEntity34);
+                    XDATAEnitities_Select.Add(xdataEntity);
                     XDataListModify.ItemsSource = null;
                 }
-                catch (System.Exception ff)
+                catch (System.Exception ex)
                 {
-                    TorviRo.TorviRoGV.DisplayMessage("Error 11 " + ff.Message);
+                    TorviRo.TorviRoGV.DisplayMessage("Error 11 " + ex.Message);
                     return;
                 }
             }
@@ -670,7 +670,7 @@ namespace TorviRo.XDATAo1
 
             MenuItem item95 = new MenuItem();
             item95.Header = "95%";
-            item95.Click += TranspItemmnu99_Click;
+            item95.Click += TranspItemmnu95_Click;
             transpItem.Items.Add(item95);
         }
 
@@ -743,7 +743,7 @@ namespace TorviRo.XDATAo1
             SetTransparancy();
         }
 
-        private void TranspItemmnu99_Click(object sender, RoutedEventArgs e)
+        private void TranspItemmnu95_Click(object sender, RoutedEventArgs e)
         {
             Transparency = 95;
             SetTransparancy();
@@ -940,9 +940,9 @@ namespace TorviRo.XDATAo1
                 TorviRoGV.iCommandIssued++;
                 HighLightElements(true);
             }
-            catch (System.Exception ff)
+            catch (System.Exception ex)
             {
-                TorviRoGV.DisplayMessage("Error 13: " + ff.Message);
+                TorviRoGV.DisplayMessage("Error 13: " + ex.Message);
             }
         }
 
@@ -1081,9 +1081,9 @@ namespace TorviRo.XDATAo1
                     }
                 }
             }
-            catch (System.Exception ff)
+            catch (System.Exception ex)
             {
-                TorviRoGV.DisplayMessage("Error 102: " + ff.Message);
+                TorviRoGV.DisplayMessage("Error 102: " + ex.Message);
             }
         }
 
@@ -1123,17 +1123,17 @@ namespace TorviRo.XDATAo1
                 EntityNamesBox.ItemsSource = null;
 
                 XDATAEnitities_Listed = XDATAEnitities_Listed.OrderBy(x => x.Name).ToList();
-                foreach (XDATAEnity cKTModel in XDATAEnitities_Listed)
+                foreach (XDATAEnity xdataEntity in XDATAEnitities_Listed)
                 {
                     if (s.Trim().Length == 0)
                     {
-                        XDATAEnitities_Select_View.Add(cKTModel);
+                        XDATAEnitities_Select_View.Add(xdataEntity);
                         continue;
                     }
 
-                    if (cKTModel.Name.ToUpper().Contains(s.ToUpper()))
+                    if (xdataEntity.Name.ToUpper().Contains(s.ToUpper()))
                     {
-                        XDATAEnitities_Select_View.Add(cKTModel);
+                        XDATAEnitities_Select_View.Add(xdataEntity);
                         continue;
                     }
                 }
@@ -1149,17 +1149,17 @@ namespace TorviRo.XDATAo1
         }
         private void SetCurrentXDATA_Modifies()
         {
-            var ss = ApplicatioComboEdit.SelectedIndex;
-            if (ss == -1)
+            var index = ApplicatioComboEdit.SelectedIndex;
+            if (index == -1)
                 return;
 
             ValueBox.Text = "";
             GridProperties_Modify_Filtered.Clear();
 
-            string appname = ApplicatioComboEdit.Items[ss].ToString();
-            foreach (XDATAEnity x23 in allXdataApps)
+            string appname = ApplicatioComboEdit.Items[index].ToString();
+            foreach (XDATAEnity xdataApp in allXdataApps)
             {
-                if (x23.ApplicationName.Equals(appname))
+                if (xdataApp.ApplicationName.Equals(appname))
                 {
                     foreach (UserProp InnerItem in GridProperties_Modify)
                     {
@@ -1186,9 +1186,9 @@ namespace TorviRo.XDATAo1
         private void UpdateDeletedXDATA(ObjectId ID, string sapp)
         {
             DeleteEntityXdata(ID, sapp);
-            ObjectIdCollection ff = new ObjectIdCollection();
-            ff.Add(ID);
-            AddXdataToSelectedObjects(GridProperties_Modify_Filtered, ff, false);
+            ObjectIdCollection ids = new ObjectIdCollection();
+            ids.Add(ID);
+            AddXdataToSelectedObjects(GridProperties_Modify_Filtered, ids, false);
         }
 
         private void ApplicatioComboEdit_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1232,8 +1232,8 @@ namespace TorviRo.XDATAo1
 
                                 DBObject oEntity = tr.GetObject(obj.ObjectId, OpenMode.ForRead);
 
-                                XDATAEnity ff = new XDATAEnity();
-                                TorviRoGV.GetUserXData(oEntity, ref ff, ref appnames, ref GridProperties_Modify);
+                                XDATAEnity xdataEntity = new XDATAEnity();
+                                TorviRoGV.GetUserXData(oEntity, ref xdataEntity, ref appnames, ref GridProperties_Modify);
 
                                 if (appnames.Count > 0)
                                 {
@@ -1241,7 +1241,7 @@ namespace TorviRo.XDATAo1
                                     foreach (string ss in appnames)
                                         ApplicatioComboEdit.Items.Add(ss);
 
-                                    TorviRoGV.GetAllXDATAApps(appnames, ff, ref allXdataApps);
+                                    TorviRoGV.GetAllXDATAApps(appnames, xdataEntity, ref allXdataApps);
 
                                     ApplicatioComboEdit.SelectedIndex = 0;
                                 }
@@ -1533,9 +1533,9 @@ namespace TorviRo.XDATAo1
 
                         tr.Commit();
                     }
-                    catch (System.Exception ff)
+                    catch (System.Exception ex)
                     {
-                        TorviRoGV.DisplayMessage(ff.Message);
+                        TorviRoGV.DisplayMessage(ex.Message);
                     }
                 }
             }
@@ -1658,9 +1658,9 @@ namespace TorviRo.XDATAo1
                         TorviRoGV.DisplayMessage("XDATA has been added.");
                 }
             }
-            catch (System.Exception ff)
+            catch (System.Exception ex)
             {
-                TorviRoGV.DisplayMessage(ff.Message);
+                TorviRoGV.DisplayMessage(ex.Message);
             }
         }
 
@@ -1709,9 +1709,9 @@ namespace TorviRo.XDATAo1
                     SaveAsButton.IsEnabled = true;
                 }
             }
-            catch (System.Exception ff)
+            catch (System.Exception ex)
             {
-                TorviRoGV.DisplayMessage(ff.Message);
+                TorviRoGV.DisplayMessage(ex.Message);
             }
         }
 
@@ -1743,9 +1743,9 @@ namespace TorviRo.XDATAo1
                     serializer.Serialize(writer, _SavedXDATAs);
                 }
             }
-            catch (System.Exception ff)
+            catch (System.Exception ex)
             {
-                TorviRoGV.DisplayMessage(ff.Message);
+                TorviRoGV.DisplayMessage(ex.Message);
             }
         }
 
