@@ -161,13 +161,13 @@ namespace TorviRo.XDATAo1
                 {
 
 
-                    var processStartInfo1 = new ProcessStartInfo
+                    var processStartInfo = new ProcessStartInfo
                     {
                         FileName = "https://www.vendor-help.example/xdatao1help",
                         UseShellExecute = true
                     };
 
-                    Process.Start(processStartInfo1);
+                    Process.Start(processStartInfo);
                 }
                 catch (System.Exception ex)
                 {

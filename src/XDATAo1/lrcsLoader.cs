@@ -209,8 +209,8 @@ namespace TorviRo.XDATAo1
                 RibbonControl ribC = Autodesk.AutoCAD.Ribbon.RibbonServices.RibbonPaletteSet.RibbonControl;
                 if (ribC != null)
                 {
-                    Ribbon ribY = new Ribbon();
-                    ribY.CreateDCXDATAo1RibbonTab(ribC);
+                    Ribbon ribbon = new Ribbon();
+                    ribbon.CreateDCXDATAo1RibbonTab(ribC);
                     TorviRoGV.RibbonIsLoaded = true;
                 }
             }
